@@ -32,7 +32,7 @@ public class SplashScene : SceneBase {
             };
             StartCoroutine(Logo("madewithunity-logo-rgb",complete2));
         };
-        StartCoroutine(Logo("logo_large",complete1));
+        SaveCheck(()=>StartCoroutine(Logo("logo_large",complete1)));
     }
 
     /// <summary>

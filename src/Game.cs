@@ -110,8 +110,26 @@ public static class Game
 		controller.SetActive(true);
 
 		GameObject root = new GameObject(scene.name);
+		if (scene.name == "MainScene")
+		{
+			// The story's texts and the places of its message window, backgrounds and characters.
+			Child(root, "Message", 100, 496, 500).AddComponent<Message>();
+			Child(root, "Name", 60, 412, 500).AddComponent<Message>();
+			Child(root, "MESBOX_WINDOW", 100, 496, 500);
+			Child(root, "MESBOX_FULL", 100, 60, 500);
+			Child(root, "BG", 0, 0, 0);
+			Child(root, "SLOT", 0, 0, 0);
+		}
 		root.AddComponent(type);
 		Mono.StartCoroutine(Activate(scene.name));
+	}
+
+	static GameObject Child(GameObject parent, string name, float x, float y, float priority)
+	{
+		GameObject obj = new GameObject(name);
+		obj.transform.parent = parent.transform;
+		obj.transform.position = new Vector3(x - 640, 360 - y, -priority);
+		return obj;
 	}
 
 	static IEnumerator Activate(string sceneName)

@@ -968,7 +968,7 @@ public class KeyInput : MonoBehaviour
 		Remove();
 	}
 
-	public void SetLayer(string layerName, int layerId)
+	public void SetLayer(string layerName, int layerId = 0)
 	{
 		TL.GetComponent<Renderer>().sortingOrder = layerId;
 		TL.GetComponent<Renderer>().sortingLayerName = layerName;

@@ -184,7 +184,7 @@ public class MainScene : SceneBase
             this.voiceEffect = voiceEffect;
         }
     }
-    public static void StartMain(string script, string label, bool isLoad, bool isBad)
+    public static void StartMain(string script, string label, bool isLoad = false, bool isBad = false)
     {
         Debug.Log("主场景开始");
         AddSceneChangeTask(() =>

@@ -28,6 +28,7 @@ public class SoundController : MonoBehaviour
     private float bgmFade = 1.0f;
 
     private static IEnumerator VoiceAutoCoroutine;
+    public static class SE { public const int SHOGI_KOMA = 40; }
     void Awake()
 	{
 		Debug.Log("Sound生成"); 
@@ -343,7 +344,7 @@ public class SoundController : MonoBehaviour
         }
     }
 
-    public static void SetVolume(float value)
+    public static void SetVolume(float value = -1)
     {
         if (!Find())
             return;

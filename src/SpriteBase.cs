@@ -83,7 +83,7 @@ public class SpriteBase : MonoBehaviour
 
     }
 
-    public void SetAnimation(int interval, string[] anim)
+    public void SetAnimation(int interval, params string[] anim)
     {
         Animation = Game.NewFrameAnimation(anim);
         AnimationInterval = interval;

@@ -144,7 +144,7 @@ namespace UnityEngine
             var shown = new List<KeyValuePair<Renderer, Rect>>();
             foreach (Renderer r in Object.FindObjectsOfType<Renderer>())
             {
-                if (!r.enabled || r.Shows == null || r.Alpha <= 0.001f)
+                if (!r.enabled || r.Shows == null || r.Alpha <= 0.001f || (r as SpriteRenderer)?.Masked == true)
                     continue;
                 Bounds b = r.bounds;
                 Vector3 topLeft = cam.WorldToLayout(new Vector3(b.min.x, b.max.y, 0));

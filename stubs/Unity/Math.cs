@@ -1,5 +1,6 @@
 // Stand-in for Unity's maths types: Vector2, Vector3, Quaternion, Color, Rect, Bounds and Mathf.
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -253,6 +254,7 @@ namespace UnityEngine
         public static float Max(float a, float b) { return a > b ? a : b; }
         public static int Max(int a, int b) { return a > b ? a : b; }
         public static float Min(float a, float b) { return a < b ? a : b; }
+        public static float Min(params float[] values) { return values.Min(); }
         public static int Min(int a, int b) { return a < b ? a : b; }
         public static float Sign(float f) { return f >= 0 ? 1 : -1; }
         public static float Sqrt(float f) { return (float)Math.Sqrt(f); }

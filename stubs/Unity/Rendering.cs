@@ -59,11 +59,20 @@ namespace UnityEngine
         internal virtual float Alpha { get { return ownMaterial.color.a; } }
     }
 
+    public enum SpriteMaskInteraction
+    {
+        None,
+        VisibleInsideMask,
+        VisibleOutsideMask,
+    }
+
     public sealed class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
 
         public Color color { get; set; } = Color.white;
+
+        public SpriteMaskInteraction maskInteraction { get; set; }
 
         public override Bounds bounds
         {
@@ -80,6 +89,36 @@ namespace UnityEngine
         internal override string Shows { get { return sprite == null ? null : "image " + sprite.texture.name; } }
 
         internal override float Alpha { get { return color.a * base.Alpha; } }
+
+        /// <summary>
+        /// A sprite shown only inside a mask is hidden where no mask covers its centre.
+        /// </summary>
+        internal bool Masked
+        {
+            get
+            {
+                return maskInteraction == SpriteMaskInteraction.VisibleInsideMask
+                    && !Object.FindObjectsOfType<SpriteMask>().Any(m => m.bounds.Contains(bounds.center));
+            }
+        }
+    }
+
+    /// <summary>
+    /// Limits the sprites that are visible inside a mask to the area of its sprite.
+    /// </summary>
+    public sealed class SpriteMask : Renderer
+    {
+        public Sprite sprite { get; set; }
+
+        public override Bounds bounds
+        {
+            get
+            {
+                if (sprite == null)
+                    return base.bounds;
+                return transform.WorldBounds((sprite.rect.size / 2 - sprite.pivot) / sprite.pixelsPerUnit, sprite.rect.size / sprite.pixelsPerUnit);
+            }
+        }
     }
 
     public sealed class MeshRenderer : Renderer

@@ -1,0 +1,7 @@
+// The namespace of the scenario tools. OptionScene imports it and uses none of its types.
+namespace AdvScript
+{
+	static class Namespace
+	{
+	}
+}

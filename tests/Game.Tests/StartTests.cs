@@ -44,7 +44,7 @@ public class StartTests
 	}
 
 	[Fact]
-	public void TitleShowsItsArtAndAClickAsksForTheTitleMenu()
+	public void TitleShowsItsArtAndAClickLeadsToTheTitleMenu()
 	{
 		Sandbox.Run(() =>
 		{
@@ -54,8 +54,8 @@ public class StartTests
 				Assert.Contains("image " + image, screen);
 			Host.Click(100, 100);
 			Host.Wait(0.5f);
-			Assert.Contains("Scene 'TitleSubScene' is not part of the build.", Host.Errors);
-			Assert.Equal("TitleScene", SceneManager.GetActiveScene().name);
+			Assert.Equal("TitleSubScene", SceneManager.GetActiveScene().name);
+			Assert.Empty(Host.Errors);
 		});
 	}
 

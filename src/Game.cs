@@ -378,12 +378,13 @@ public static class Game
 	}
 
 	/// <summary>
-	/// Breaks text (with "@n" as a line break) into lines no wider than width; 0 keeps the lines.
+	/// Breaks text (with "@n" as a line break) into lines no wider than width; a width that can't
+	/// hold a character keeps the lines.
 	/// </summary>
 	static string Wrap(string text, float fontSize, float width)
 	{
 		string[] lines = text.Replace("@n", "\n").Split('\n');
-		if (width <= 0)
+		if (width < fontSize)
 		{
 			return string.Join("\n", lines);
 		}

@@ -740,11 +740,11 @@ public class MainScene : SceneBase
                         {
                             if (!(speed == Speed.Skip && already))
                             {
+                                voiceWait = true;
                                 SoundController.PlayVoice(param[0], param[1], () =>
 								                          {
 									voiceWait = false;
 								});
-                                                              voiceWait = true;
 							}
 							lastVoice = param[0] + "|" + param[1];
 						}

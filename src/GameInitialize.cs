@@ -23,10 +23,10 @@ public static class GameInitialize
 	public const string StartLabel = "start";
 
 	/* エンディングリストからの再生 */
-	public const string EndlistScript = "scenario";
+	public const string EndlistScript = "endlist";
 	public const string EndingLicense = "本游戏的全部内容受著作权法保护";
 
 	/* 全開放 */
-	public const string AllUnlockScript = "scenario";
+	public const string AllUnlockScript = "unlock";
 	public const string AllUnlockLabel = "unlock_all";
 }

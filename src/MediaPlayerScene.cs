@@ -142,10 +142,6 @@ public class MediaPlayerScene : SceneBase
             scroll.CenterToObject(key.target.GetComponent<SpriteBase>());
             key.SetCursor(key.target);
         };
-        key.OnCancelKey = delegate ()
-        {
-            back.OnClicked();
-        };
         //マウススクロールではマウスボタンが移動先のボタンに乗ってしまっていることがあるので、カーソルを消しておく。
         key.OnScroll = delegate (Vector2 cur, Vector2 delta)
         {

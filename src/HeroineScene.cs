@@ -69,10 +69,10 @@ public class HeroineScene : SceneBase
                     ShowHeroine(l);
                     HeroinePage(h);
                     // The outer loop index is the slot number, so i / 15 gives its thumbnail page;
-                    // j assumes every record earlier in the slot is unlocked, since the
-                    // sub-indicator only counts unlocked records.
+                    // the sub-indicator only counts unlocked records, so h's page is its place
+                    // among them.
                     indicator.SetPage(i / 15);
-                    subIndicator.SetPage(j);
+                    subIndicator.SetPage(HeroinPageList.IndexOf(h));
                 }
             }
         }

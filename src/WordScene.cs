@@ -263,6 +263,7 @@ public class WordScene : SceneBase
 		if (activeList.Count == 0){
 			key.ClearCursor();
 			key.FirstTarget = null;
+			key.OnArrowKey = null;
 			noData = Game.NewSprite_ByCenterXY(640, 360, "ui/bg03", 25);
 			if (rightText != null){
 				Destroy(rightText.gameObject);

@@ -20,7 +20,7 @@ public static class GameInitialize
 
 	/* ゲーム開始 */
 	public const string StartScript = "scenario";
-	public const string StartLabel = "start";
+	public const string StartLabel = "放学后";
 
 	/* エンディングリストからの再生 */
 	public const string EndlistScript = "endlist";

@@ -45,7 +45,7 @@ public class ChartTests
 	{
 		Sandbox.Run(() =>
 		{
-			OpenFromTitle("chart-open", "second");
+			OpenFromTitle("chart-open", "将棋部");
 			Assert.Equal("ChartScene", SceneManager.GetActiveScene().name);
 			string screen = Host.Look();
 			// The first node sits in the middle; cells are 80 apart.
@@ -138,7 +138,7 @@ public class ChartTests
 			Host.Click(640, 360);
 			Host.Wait(0.5f);
 			Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
-			Assert.Equal("start", SaveData.Slot.LastSaveLabel);
+			Assert.Equal("放学后", SaveData.Slot.LastSaveLabel);
 		});
 	}
 
@@ -148,12 +148,12 @@ public class ChartTests
 		Sandbox.Run(() =>
 		{
 			SaveData.SetFlag(FlagType.Global, 3002, true);
-			OpenFromTitle("chart-rules", "second");
+			OpenFromTitle("chart-rules", "将棋部");
 			string screen = Host.Look();
 			Assert.Contains("image ui_chart/ch_elm01  (799.5, 359.5", screen);
 			Assert.DoesNotContain("_stop", screen);
 
-			// "second" names a cell in the child chart's column too.
+			// "将棋部" names a cell in the child chart's column too.
 			Host.Click(640, 520);
 			Host.Wait(0.5f);
 			Assert.Matches(new Regex(@"image ui_chart/ch_no0\d  \(639.5, 289.5"), Host.Look());

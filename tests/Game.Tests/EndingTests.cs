@@ -16,7 +16,7 @@ public class EndingTests
 		Sandbox.Run(() =>
 		{
 			Sandbox.Start("TitleScene", Sandbox.Data("staff"));
-			MainScene.StartMain("scenario", "evening");
+			MainScene.StartMain("scenario", "傍晚");
 			Host.Wait(1);
 			// The last page before #Movie and #Staff; the movie ends at once.
 			Host.Click(600, 600);
@@ -111,16 +111,16 @@ public class EndingTests
 
 			Host.Click(86, 280);
 			string section = Host.Look();
-			Assert.Contains("text \"second\"", section);
+			Assert.Contains("text \"将棋部\"", section);
 			Assert.Contains("text \"去不去将棋部，由我决定。\"", section);
 			Assert.Contains("image b02e_off  (1000, 600", section);
 
 			Host.Click(225, 110);
 			string second = Host.Look();
 			Assert.Single(Regex.Matches(second, "image chart_box_off"));
-			Assert.DoesNotContain("text \"second\"", second);
+			Assert.DoesNotContain("text \"将棋部\"", second);
 			Host.Click(86, 200);
-			Assert.Contains("text \"evening\"", Host.Look());
+			Assert.Contains("text \"傍晚\"", Host.Look());
 			Host.Click(1000, 600);
 			Host.Wait(1);
 			Assert.Equal("MainScene", SceneManager.GetActiveScene().name);

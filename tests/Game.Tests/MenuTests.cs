@@ -107,7 +107,7 @@ public class MenuTests
 			Assert.True(File.Exists(Path.Combine(data, "save", "save0.json")));
 			string saved = Host.Look();
 			Assert.Contains("text \"已保存\"", saved);
-			Assert.Contains("text \"start\"", saved);
+			Assert.Contains("text \"放学后\"", saved);
 			Assert.Contains("text \"放学后的教室里只剩\"", saved);
 			Assert.Contains(SaveData.Common.SlotMeta[0].DateStringMeta, saved);
 

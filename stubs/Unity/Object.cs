@@ -21,8 +21,6 @@ namespace UnityEngine
             set { objectName = value; }
         }
 
-        public int GetInstanceID() { return id; }
-
         /// <summary>
         /// A destroyed object compares equal to null, as in Unity.
         /// </summary>
@@ -124,8 +122,6 @@ namespace UnityEngine
             get { return objectTag; }
             set { objectTag = value; }
         }
-
-        public bool CompareTag(string t) { return objectTag == t; }
 
         public bool activeSelf { get { return selfActive; } }
 
@@ -313,11 +309,6 @@ namespace UnityEngine
         {
             if (routine != null)
                 routine.Stop();
-        }
-
-        public void StopAllCoroutines()
-        {
-            Runtime.StopCoroutines(this, null);
         }
     }
 

@@ -240,8 +240,6 @@ namespace UnityEngine
             pixels = new Color[width * height];
         }
 
-        public void SetPixel(int x, int y, Color c) { pixels[y * width + x] = c; }
-
         public void Apply() { }
 
         /// <summary>
@@ -343,7 +341,6 @@ namespace UnityEngine
 
     public sealed class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 360;
 
         /// <summary>

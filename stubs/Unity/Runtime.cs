@@ -312,7 +312,7 @@ namespace UnityEngine
             }
         }
 
-        enum Phase { Fixed, Update, EndOfFrame }
+        enum Phase { Update, EndOfFrame }
 
         static void Resume(Phase phase)
         {
@@ -324,8 +324,6 @@ namespace UnityEngine
                 bool ready;
                 if (w is WaitForEndOfFrame)
                     ready = phase == Phase.EndOfFrame;
-                else if (w is WaitForFixedUpdate)
-                    ready = phase == Phase.Fixed;
                 else if (phase != Phase.Update)
                     ready = false;
                 else if (w is WaitForSeconds)
@@ -376,7 +374,6 @@ namespace UnityEngine
                 Time.fixedTimeD += Time.fixedDeltaTime;
                 RunStarts();
                 Call("FixedUpdate");
-                Resume(Phase.Fixed);
             }
             RunStarts();
             Call("Update");
@@ -444,8 +441,6 @@ namespace UnityEngine
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -467,17 +462,5 @@ namespace UnityEngine
         }
 
         public override bool keepWaiting { get { return predicate(); } }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting { get { return !predicate(); } }
     }
 }

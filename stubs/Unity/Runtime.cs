@@ -389,9 +389,13 @@ namespace UnityEngine
             Call("LateUpdate");
             MouseExit();
             Resume(Phase.EndOfFrame);
-            foreach (Object o in destroyQueue.ToArray())
+            // An OnDestroy may destroy more objects; they go the same way in this frame.
+            while (destroyQueue.Count > 0)
+            {
+                Object o = destroyQueue[0];
+                destroyQueue.RemoveAt(0);
                 DestroyNow(o);
-            destroyQueue.Clear();
+            }
         }
 
         static void MouseExit()

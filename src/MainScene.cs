@@ -1796,15 +1796,15 @@ public class MainScene : SceneBase
                         if (b != null)
                         {
 
-                            // On replay from Load, where operating is false, the second ShogiTurn
-                            // param is forced to "0".
+                            // On replay from Load, where operating is false, the move is shown
+                            // without animation: the second ShogiTurn param is forced to "0".
                             if (!operating && param.Length >= 2)
                             {
                                 param[1] = "0";
                             }
                             if (param.Length == 1)
                             {
-                                b.GetComponent<Shogi>().ShogiTurn(param[0], 1, -1);
+                                b.GetComponent<Shogi>().ShogiTurn(param[0], operating ? 1 : 0, -1);
                             }
                             else if (param.Length == 2)
                             {

@@ -148,7 +148,8 @@ public class MenuTests
 			Assert.Contains("image chara/ch02_body", screen);
 			Assert.Contains("太好了，部室就在三楼。", screen);
 			Assert.True(SaveData.GetFlag(FlagType.Local, 1));
-			Assert.Equal("1", SaveData.Slot.BgmNumber);
+			Assert.Equal("bgm_01", SoundController.GetBGMSource().clip.name);
+			Assert.True(SoundController.IsPlaying());
 
 			Menu(1);
 			Assert.Equal(SaveLoadScene2.Mode.Load, SaveLoadScene2.SaveLoadMode);

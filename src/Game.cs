@@ -48,6 +48,10 @@ public static class Game
 	public static MonoBehaviour Mono;
 
 	static Dictionary<string, Texture2D> imageCache = new Dictionary<string, Texture2D>();
+	/// <summary>
+	/// The key inputs and colliders of each scene under an overlay, turned off until it comes back.
+	/// </summary>
+	static Dictionary<string, List<Behaviour>> pausedInput = new Dictionary<string, List<Behaviour>>();
 
 	/// <summary>
 	/// Builds what Unity keeps as prefab assets and hooks the scene builder, before the first scene
@@ -141,6 +145,11 @@ public static class Game
 		{
 			root.SetActive(true);
 			SceneManager.SetActiveScene(root.scene);
+			List<Behaviour> paused;
+			if (pausedInput.Remove(sceneName, out paused))
+			{
+				paused.ForEach(b => b.enabled = true);
+			}
 			SceneBase sceneBase = root.GetComponent<SceneBase>();
 			if (sceneBase != null)
 			{
@@ -173,6 +182,13 @@ public static class Game
 				SceneManager.LoadScene(sceneName, LoadSceneMode.Additive);
 				break;
 			case SceneMode.Overlay:
+				// The scene below stays in sight, but input goes to the overlay alone.
+				GameObject under = FindRootObject(top);
+				if (under != null)
+				{
+					pausedInput[top.name] = under.GetComponentsInChildren<Behaviour>().Where(b => (b is KeyInput || b is Collider2D) && b.enabled).ToList();
+					pausedInput[top.name].ForEach(b => b.enabled = false);
+				}
 				SceneManager.LoadScene(sceneName, LoadSceneMode.Additive);
 				break;
 			case SceneMode.Replace:

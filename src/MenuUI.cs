@@ -4,7 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// The in-game menu that MainScene slides up from below: save, load, backlog, options, chapter
-/// skip, back to the title, and close. It hides with the story while a screen opened from it is
+/// skip, back to the title, hiding the story's UI, the flow chart, the story summary, and close. It hides with the story while a screen opened from it is
 /// on top, and tells MainScene when it closes.
 /// </summary>
 public class MenuUI : MonoBehaviour
@@ -45,6 +45,13 @@ public class MenuUI : MonoBehaviour
 			dialog.OnYes = () => main.ToTitle();
 			dialog.OnNo = () => key.Enabled = true;
 		});
+		AddButton("m_hide", () =>
+		{
+			main.Hide();
+			Close();
+		});
+		AddButton("m_chart", () => ChartScene.OpenChartScene());
+		AddButton("m_summary", () => Game.ChangeScene("SummaryScene", Game.SceneMode.Additive));
 		Button close = AddButton("m_close", Close);
 
 		key = gameObject.AddComponent<KeyInput>();
@@ -55,7 +62,7 @@ public class MenuUI : MonoBehaviour
 
 	Button AddButton(string image, Action onClicked)
 	{
-		Button b = Game.NewButton(100 + buttons.Count * 160, 90, image + "_off", 610);
+		Button b = Game.NewButton(20 + buttons.Count * 124, 90, image + "_off", 610);
 		b.SetPressedImage(image + "_on");
 		b.OnClicked = onClicked;
 		b.transform.parent = transform;

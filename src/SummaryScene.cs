@@ -160,6 +160,7 @@ public class SummaryScene : SceneBase {
         key.OnArrowKey=(KeyInput.Direction dir)=>{
             // Arrow keys recentre the scroll on the new target; scrolling instead clears the
             // cursor.
+            if(key.target==null) return;
             scroll.CenterToObject(key.target.GetComponent<SpriteBase>());
             key.SetCursor(key.target,false);
         };

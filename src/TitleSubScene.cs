@@ -245,7 +245,7 @@ public class TitleSubScene : SceneBase
 		if (subLock) return;
 		ClearSub();
 
-		var b = new Button[3];
+		var b = new Button[5];
 		b[0] = Game.NewButton(56, 419, "sh_ti_b05a_off");
 		b[0].OnClicked = () =>
 		{
@@ -267,6 +267,18 @@ public class TitleSubScene : SceneBase
 		{
 			ClearSub(true);
 			Game.ChangeScene("EndlistScene", Game.SceneMode.Additive);
+		};
+		b[3] = Game.NewButton(56, 422, "sh_ti_b05d_off", 13f);
+		b[3].OnClicked = () =>
+		{
+			ClearSub(true);
+			Game.ChangeScene("KeylistScene", Game.SceneMode.Additive);
+		};
+		b[4] = Game.NewButton(56, 423, "sh_ti_b05e_off", 14f);
+		b[4].OnClicked = () =>
+		{
+			ClearSub(true);
+			Game.ChangeScene("ExtraScene", Game.SceneMode.Additive);
 		};
 
 		SubButtonAdd(b, showcursor);

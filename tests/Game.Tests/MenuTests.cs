@@ -44,7 +44,7 @@ public class MenuTests
 	{
 		Host.Click(312.5f, 689.5f);
 		Host.Wait(0.5f);
-		Host.Click(100.5f + 160 * button, 600.5f);
+		Host.Click(20.5f + 124 * button, 600.5f);
 		Host.Wait(0.5f);
 	}
 

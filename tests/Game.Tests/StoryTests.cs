@@ -109,7 +109,8 @@ public class StoryTests
 			Host.Wait(1);
 			Assert.Contains("text \"今天先回家\"", Screen());
 			Host.Click(189.5f, 232.5f);
-			Host.Wait(2);
+			// The dictionary's tip notice, once the choice has faded, shows for 3.3 s.
+			Host.Wait(5);
 			Assert.True(SaveData.GetFlag(FlagType.Local, 1));
 			Assert.Contains("太好了，部室就在三楼。", Screen());
 			Assert.DoesNotContain("这一行不会被显示。", Screen());

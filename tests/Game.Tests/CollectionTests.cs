@@ -65,7 +65,7 @@ public class CollectionTests
 	}
 
 	[Fact]
-	public void DictionaryOrderAndFilterAreSetInTheirOverlays()
+	public void DictionaryOrderIsSetInItsOverlayAndBackDiscardsIt()
 	{
 		Sandbox.Run(() =>
 		{
@@ -93,21 +93,47 @@ public class CollectionTests
 			Host.Wait(0.5f);
 			Assert.Contains("text \"No.001\"  (74, 230", Host.Look());
 			Assert.Equal(1, SaveData.Common.order);
+			Assert.Empty(Host.Errors);
+		});
+	}
 
-			// The filter slot lists the terms in use; 棋子 leaves the two pieces.
+	[Fact]
+	public void TheNotesOrderScreenTakesTheInputAloneAndItsFilterNarrowsTheList()
+	{
+		Sandbox.Run(() =>
+		{
+			Sandbox.Start("TitleScene", Sandbox.Data("notes-filter"));
+			foreach (int flag in new[] { 101, 102, 103 })
+				SaveData.SetFlag(FlagType.Global, flag, true);
+			Host.Click(100, 100);
+			Host.Wait(0.5f);
+			Host.Click(30, 220);
+			Host.Wait(0.5f);
+
+			// A glossary row under the order screen doesn't open; its OK key applies once.
+			Host.Click(750, 110);
+			Host.Wait(0.5f);
+			Host.Click(50, 210);
+			Assert.DoesNotContain("的笔记。", Host.Look());
+			Host.Key(KeyCode.C);
+			Host.Wait(0.5f);
+			Assert.Equal("WordScene", SceneManager.GetActiveScene().name);
+			Assert.Equal(2, SceneManager.sceneCount);
+
+			// The filter slot lists the terms in use; 人物 leaves two notes.
 			Host.Click(750, 110);
 			Host.Wait(0.5f);
 			Host.Click(100, 340);
 			Host.Wait(0.5f);
 			Assert.Equal("WordFilterScene", SceneManager.GetActiveScene().name);
-			Host.Click(348, 180);
+			Host.Click(348, 100);
 			Host.Wait(0.5f);
 			Host.Click(260, 10);
 			Host.Wait(0.5f);
 			string screen = Host.Look();
-			Assert.DoesNotContain("将棋", screen);
-			Assert.Contains("王将", screen);
-			Assert.Contains("飞车", screen);
+			Assert.Contains("入门笔记", screen);
+			Assert.Contains("终局笔记", screen);
+			Assert.DoesNotContain("棋盘笔记", screen);
 			Assert.Contains("image b30b_off", screen);
 			Assert.Equal(2, SaveData.Common.filterMode);
 			Assert.Empty(Host.Errors);
@@ -325,7 +351,11 @@ public class CollectionTests
 			Sandbox.Start("TitleScene", Sandbox.Data("keylist"));
 			SaveData.SetFlag(FlagType.Global, 2, true);
 			SaveData.SetFlag(FlagType.Global, 5, true);
-			Game.ChangeScene("KeylistScene", Game.SceneMode.Additive);
+			Host.Click(100, 100);
+			Host.Wait(0.5f);
+			Host.Click(30, 400);
+			Host.Wait(0.5f);
+			Host.Click(406, 642);
 			Host.Wait(0.5f);
 			Assert.NotNull(GameObject.Find("Button20"));
 			Assert.Null(GameObject.Find("Button21"));
@@ -343,7 +373,8 @@ public class CollectionTests
 
 			Host.Key(KeyCode.Escape);
 			Host.Wait(0.5f);
-			Assert.Equal("TitleScene", SceneManager.GetActiveScene().name);
+			Assert.Equal("TitleSubScene", SceneManager.GetActiveScene().name);
+			Assert.Equal(1, SceneManager.sceneCount);
 			Assert.Empty(Host.Errors);
 		});
 	}

@@ -161,7 +161,9 @@ public class EndingTests
 			Sandbox.Start("TitleScene", Sandbox.Data("extra"));
 			Host.Click(100, 100);
 			Host.Wait(0.5f);
-			Game.ChangeScene("ExtraScene", Game.SceneMode.Additive);
+			Host.Click(30, 400);
+			Host.Wait(0.5f);
+			Host.Click(406, 713);
 			Host.Wait(0.5f);
 			string titles = Host.Look();
 			Assert.Equal(5, Regex.Matches(titles, "image c04_off").Count);

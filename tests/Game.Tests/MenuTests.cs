@@ -38,7 +38,7 @@ public class MenuTests
 
 	/// <summary>
 	/// Opens the menu and presses its n-th button (0 save, 1 load, 2 backlog, 3 options, 4 chapter
-	/// skip, 5 title, 6 close).
+	/// skip, 5 title, 6 hide, 7 chart, 8 summary, 9 close).
 	/// </summary>
 	static void Menu(int button)
 	{
@@ -46,6 +46,17 @@ public class MenuTests
 		Host.Wait(0.5f);
 		Host.Click(20.5f + 124 * button, 600.5f);
 		Host.Wait(0.5f);
+	}
+
+	/// <summary>
+	/// Clicks on through the messages up to the choice, takes its first answer and waits out the
+	/// tip notice of 将棋部.
+	/// </summary>
+	static void ToShogiClub()
+	{
+		Next(3);
+		Host.Click(189.5f, 232.5f);
+		Host.Wait(5);
 	}
 
 	static void Yes()
@@ -225,6 +236,131 @@ public class MenuTests
 			Assert.Contains("要返回标题画面吗？", Host.Look());
 			Yes();
 			Assert.Equal("TitleSubScene", Active());
+		});
+	}
+
+	[Fact]
+	public void HideTakesTheUiAwayUntilAClickOrEscapeAndTheStoryGoesOn()
+	{
+		Sandbox.Run(() =>
+		{
+			StartStory(Sandbox.Data("hide"));
+			Next(1);
+			Menu(6);
+			string screen = Host.Look();
+			Assert.DoesNotContain("你还在啊", screen);
+			Assert.DoesNotContain("小雪", screen);
+			Assert.DoesNotContain("image xb12_off", screen);
+			Host.Click(640, 300);
+			Host.Wait(0.5f);
+			screen = Host.Look();
+			Assert.Contains("text \"你还在啊？要不要来将棋部看看？\\n\"", screen);
+			Assert.Contains("image xb12_off", screen);
+
+			Menu(6);
+			Host.Key(KeyCode.Escape);
+			Host.Wait(0.5f);
+			Assert.Contains("text \"你还在啊？要不要来将棋部看看？\\n\"", Host.Look());
+			Next(1);
+			Assert.Contains("text \"要去将棋部吗？\\n\"", Host.Look());
+		});
+	}
+
+	[Fact]
+	public void TheChartOpensAtTheStorysLabelAndBackReturnsToTheSameMessage()
+	{
+		Sandbox.Run(() =>
+		{
+			StartStory(Sandbox.Data("menu-chart"));
+			Next(1);
+			Menu(7);
+			Assert.Equal("ChartScene", Active());
+			// 放学后 is the first node; the marker sits over it, in the middle.
+			string screen = Host.Look();
+			Assert.Contains("image ui_chart/ch_elm01  (639.5, 359.5", screen);
+			Assert.Matches(@"image ui_chart/ch_no0\d  \(639.5, 289.5", screen);
+			Host.Click(10, 10);
+			Host.Wait(0.5f);
+			Assert.Equal("MainScene", Active());
+			Assert.Contains("text \"你还在啊？要不要来将棋部看看？\\n\"", Host.Look());
+
+			Menu(9);
+			ToShogiClub();
+			Menu(7);
+			screen = Host.Look();
+			Assert.Contains("image ui_chart/ch_elm01_stop  (639.5, 359.5", screen);
+			Assert.Matches(@"image ui_chart/ch_no0\d  \(639.5, 289.5", screen);
+			Host.Click(10, 10);
+			Host.Wait(0.5f);
+
+			// 傍晚 is not in the position table.
+			Menu(9);
+			Next(1);
+			Menu(7);
+			Assert.Contains("image ui/bg02", Host.Look());
+			Host.Click(10, 10);
+			Host.Wait(0.5f);
+			Assert.Contains("text \"将棋部……好像有点意思。\\n\"", Host.Look());
+			Assert.Empty(Host.Errors);
+		});
+	}
+
+	[Fact]
+	public void AChartNodeOpenedFromTheMenuStartsTheStoryAtItsLabel()
+	{
+		Sandbox.Run(() =>
+		{
+			StartStory(Sandbox.Data("menu-chart-node"));
+			Next(1);
+			Menu(7);
+			Host.Click(640, 360);
+			Host.Wait(1);
+			Assert.Equal("MainScene", Active());
+			Assert.Equal(1, SceneManager.sceneCount);
+			Assert.Contains("text \"放学后的教室里只剩下我一个人。\\n\"", Host.Look());
+		});
+	}
+
+	[Fact]
+	public void TheSummaryOpensAtTheStorysSectionAndReadStartsAnother()
+	{
+		Sandbox.Run(() =>
+		{
+			StartStory(Sandbox.Data("menu-summary"));
+			ToShogiClub();
+			Menu(8);
+			Assert.Equal("SummaryScene", Active());
+			string screen = Host.Look();
+			Assert.Contains("image ch_e  (167, 101", screen);
+			Assert.Contains("image ch_d  (53, 277", screen);
+			Assert.Contains("text \"去不去将棋部，由我决定。\"", screen);
+			Host.Key(KeyCode.Escape);
+			Host.Wait(0.5f);
+			Assert.Contains("太好了，部室就在三楼。", Host.Look());
+
+			Menu(8);
+			Host.Click(86, 200);
+			Host.Click(1000, 600);
+			Host.Wait(1);
+			Assert.Equal(1, SceneManager.sceneCount);
+			Assert.Contains("text \"放学后的教室里只剩下我一个人。\\n\"", Host.Look());
+			Assert.Empty(Host.Errors);
+		});
+	}
+
+	[Fact]
+	public void TheSummaryWithNoSectionUnlockedIgnoresArrowsAndBackReturns()
+	{
+		Sandbox.Run(() =>
+		{
+			StartStory(Sandbox.Data("menu-summary-empty"));
+			SaveData.SetFlag(FlagType.Global, 700, false);
+			Menu(8);
+			Host.Key(KeyCode.DownArrow);
+			Host.Key(KeyCode.Escape);
+			Host.Wait(0.5f);
+			Assert.Equal("MainScene", Active());
+			Assert.Empty(Host.Errors);
 		});
 	}
 }

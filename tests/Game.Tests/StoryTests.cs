@@ -140,6 +140,41 @@ public class StoryTests
 	}
 
 	[Fact]
+	public void TheStorysHeroineAndDictionaryTipsOpenTheirEntriesAndBackReturns()
+	{
+		Sandbox.Run(() =>
+		{
+			StartStory(Sandbox.Data("tips"));
+			Host.Click(640, 300);
+			Host.Wait(1);
+			Assert.Contains("text \"新的人物：少女甲\"", Screen());
+			Host.Click(1135.5f, 15.5f);
+			Host.Wait(1);
+			Assert.Contains("少女甲的初次介绍。", Screen());
+			// The first Back closes the profile, the second the screen.
+			Host.Key(KeyCode.Escape);
+			Host.Key(KeyCode.Escape);
+			Host.Wait(1);
+			Assert.Contains("text \"你还在啊？要不要来将棋部看看？\\n\"", Screen());
+
+			Host.Click(640, 300);
+			Host.Wait(1);
+			Host.Click(640, 300);
+			Host.Wait(1);
+			Host.Click(189.5f, 232.5f);
+			Host.Wait(2);
+			Host.Click(1135.5f, 15.5f);
+			Host.Wait(1);
+			Assert.Equal(WordScene.WordData.Dictionary, GameObject.Find("WordScene").GetComponent<WordScene>().Data);
+			Assert.Contains("一种两人对弈的棋类游戏。", Screen());
+			Host.Key(KeyCode.Escape);
+			Host.Wait(1);
+			Assert.Contains("太好了，部室就在三楼。", Screen());
+			Assert.Empty(Host.Errors);
+		});
+	}
+
+	[Fact]
 	public void AutoGoesOnByItselfAndHiddenUiComesBackOnClick()
 	{
 		Sandbox.Run(() =>

@@ -20,7 +20,7 @@ public static class Game
 		Single,
 		/// <summary>Goes on top; the scene below is hidden until it returns.</summary>
 		Additive,
-		/// <summary>Goes on top; the scene below stays visible.</summary>
+		/// <summary>Goes on top; the scene below stays visible but takes no input until it returns.</summary>
 		Overlay,
 		/// <summary>Takes the place of the top scene.</summary>
 		Replace,

@@ -4,8 +4,9 @@ using UnityEngine;
 
 /// <summary>
 /// The in-game menu that MainScene slides up from below: save, load, backlog, options, chapter
-/// skip, back to the title, hiding the story's UI, the flow chart, the story summary, and close. It hides with the story while a screen opened from it is
-/// on top, and tells MainScene when it closes.
+/// skip, back to the title, hiding the story's UI, the flow chart, the story summary, and close.
+/// It hides with the story while a screen opened from it is on top, and tells MainScene when it
+/// closes.
 /// </summary>
 public class MenuUI : MonoBehaviour
 {

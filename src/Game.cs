@@ -183,12 +183,8 @@ public static class Game
 				break;
 			case SceneMode.Overlay:
 				// The scene below stays in sight, but input goes to the overlay alone.
-				GameObject under = FindRootObject(top);
-				if (under != null)
-				{
-					pausedInput[top.name] = under.GetComponentsInChildren<Behaviour>().Where(b => (b is KeyInput || b is Collider2D) && b.enabled).ToList();
-					pausedInput[top.name].ForEach(b => b.enabled = false);
-				}
+				pausedInput[top.name] = top.GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<Behaviour>()).Where(b => (b is KeyInput || b is Collider2D) && b.enabled).ToList();
+				pausedInput[top.name].ForEach(b => b.enabled = false);
 				SceneManager.LoadScene(sceneName, LoadSceneMode.Additive);
 				break;
 			case SceneMode.Replace:

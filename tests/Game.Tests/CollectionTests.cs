@@ -120,9 +120,13 @@ public class CollectionTests
 			Assert.Equal("WordScene", SceneManager.GetActiveScene().name);
 			Assert.Equal(2, SceneManager.sceneCount);
 
-			// The filter slot lists the terms in use; 人物 leaves two notes.
+			// Opened again over the rebuilt list, the rows under it still don't open.
 			Host.Click(750, 110);
 			Host.Wait(0.5f);
+			Host.Click(50, 210);
+			Assert.DoesNotContain("的笔记。", Host.Look());
+
+			// The filter slot lists the terms in use; 人物 leaves two notes.
 			Host.Click(100, 340);
 			Host.Wait(0.5f);
 			Assert.Equal("WordFilterScene", SceneManager.GetActiveScene().name);

@@ -1437,7 +1437,7 @@ public class ChartScene : SceneBase {
 
 		// The scale fits the longer side into a 100×400 box with 8px per cell before scaling, and
 		// is capped at 1: 10 used columns gives 100/10/8 = 1.25 → 1.
-		if (((float)(ListChips_maxX - ListChips_minX)) * minimapSizeY < ((float)ListChips_maxY) * minimapSizeX)
+		if (((float)(ListChips_maxX - ListChips_minX)) * minimapSizeY < ((float)(ListChips_maxY - ListChips_minY)) * minimapSizeX)
 		{
 			//Yの方がデカい。Yを基準に考える
 			chipscale = minimapSizeY / ((float)(ListChips_maxY - ListChips_minY)) / 8;
@@ -1449,7 +1449,7 @@ public class ChartScene : SceneBase {
 		if (chipscale > 1) { chipscale = 1; }
 
 		base_posX = 1160 + chipscale * 4 * ((float)(ListChips_maxX - ListChips_minX));
-		float minX = base_posX - chipscale * 8 * (float)(ListChips_maxX + 1 - ListChips_minX * 2);
+		float minX = base_posX - chipscale * 8 * (float)(ListChips_maxX + 1 - ListChips_minX);
 		float minY = base_posY + chipscale * 8 * (float)(ListChips_minY - 1);
 		float width = (float)(ListChips_maxX - ListChips_minX + 2) * chipscale * 8;
 		float height = (float)(ListChips_maxY - ListChips_minY + 2) * chipscale * 8;
@@ -1576,7 +1576,7 @@ public class ChartScene : SceneBase {
 					}
 
                     SpriteBase sp = Game.NewSprite(
-                        base_posX - chipscale*8 * ((float)(ListChips_maxX - ListChips_minX - x)),
+                        base_posX - chipscale*8 * ((float)(ListChips_maxX - x)),
                         base_posY + chipscale*8 * (float)(y),
 						imgName, 301f);
 					GameExtention.SetColor(sp.gameObject, chipColor);
@@ -1589,7 +1589,7 @@ public class ChartScene : SceneBase {
 					if (isNowPos)
 					{
 						SpriteBase sp2 = Game.NewSprite(
-							base_posX - chipscale*8 * ((float)(ListChips_maxX - ListChips_minX - x)),
+							base_posX - chipscale*8 * ((float)(ListChips_maxX - x)),
 							base_posY + chipscale*8 * (float)(y),	
 							"_debug/mini_grid", 302f);
 						GameExtention.SetColor(sp2.gameObject, Color.red);
@@ -1631,7 +1631,7 @@ public class ChartScene : SceneBase {
 		if (scroll != null && minimapParent != null)
 		{
 			float scale = scroll.ScrollObject.transform.localScale.x;//ズーム倍率を得る
-			float minX = base_posX - chipscale * 8 * ((float)(ListChips_maxX - ListChips_minX * 2));
+			float minX = base_posX - chipscale * 8 * ((float)(ListChips_maxX - ListChips_minX));
 			float minY = base_posY + chipscale * 8 * ((float)ListChips_minY);
 			float width = ((float)(ListChips_maxX - ListChips_minX)) * chipscale * 8;
 			float height = ((float)(ListChips_maxY - ListChips_minY)) * chipscale * 8;

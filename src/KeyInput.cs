@@ -184,8 +184,8 @@ public class KeyInput : MonoBehaviour
 		switch (phase)
 		{
 			case KeyPhase.Press: return Input.GetKeyDown(killKey) || Input.GetKeyDown(KeyCode.X) || Input.GetKeyDown(KeyCode.Escape) || Input.GetButtonDown("Cancel") || Input.GetMouseButtonDown(1);
-			case KeyPhase.Release: return Input.GetKeyUp(killKey) || Input.GetKeyUp(KeyCode.X) || Input.GetKeyUp(KeyCode.Escape) || Input.GetButtonDown("Cancel") || Input.GetMouseButtonUp(1);
-			default: return Input.GetKey(killKey) || Input.GetKey(KeyCode.X) || Input.GetKey(KeyCode.Escape) || Input.GetButtonDown("Cancel") || Input.GetMouseButton(1);
+			case KeyPhase.Release: return Input.GetKeyUp(killKey) || Input.GetKeyUp(KeyCode.X) || Input.GetKeyUp(KeyCode.Escape) || Input.GetButtonUp("Cancel") || Input.GetMouseButtonUp(1);
+			default: return Input.GetKey(killKey) || Input.GetKey(KeyCode.X) || Input.GetKey(KeyCode.Escape) || Input.GetButton("Cancel") || Input.GetMouseButton(1);
 		}
 	}
 	bool Menu(KeyPhase phase = KeyPhase.Default)
@@ -193,8 +193,8 @@ public class KeyInput : MonoBehaviour
 		switch (phase)
 		{
 			case KeyPhase.Press: return Input.GetKeyDown(KeyCode.Joystick1Button3) || Input.GetKeyDown(KeyCode.Z) || Input.GetButtonDown("Menu");
-			case KeyPhase.Release: return Input.GetKeyUp(KeyCode.Joystick1Button3) || Input.GetKeyUp(KeyCode.Z) || Input.GetButtonDown("Menu");
-			default: return Input.GetKey(KeyCode.Joystick1Button3) || Input.GetKey(KeyCode.Z) || Input.GetButtonDown("Menu");
+			case KeyPhase.Release: return Input.GetKeyUp(KeyCode.Joystick1Button3) || Input.GetKeyUp(KeyCode.Z) || Input.GetButtonUp("Menu");
+			default: return Input.GetKey(KeyCode.Joystick1Button3) || Input.GetKey(KeyCode.Z) || Input.GetButton("Menu");
 		}
 	}
 	bool Option(KeyPhase phase = KeyPhase.Default)
@@ -202,8 +202,8 @@ public class KeyInput : MonoBehaviour
 		switch (phase)
 		{
 			case KeyPhase.Press: return Input.GetKeyDown(KeyCode.Joystick1Button2) || Input.GetKeyDown(KeyCode.C) || Input.GetButtonDown("Option");
-			case KeyPhase.Release: return Input.GetKeyUp(KeyCode.Joystick1Button2) || Input.GetKeyUp(KeyCode.C) || Input.GetButtonDown("Option");
-			default: return Input.GetKey(KeyCode.Joystick1Button2) || Input.GetKey(KeyCode.C) || Input.GetButtonDown("Option");
+			case KeyPhase.Release: return Input.GetKeyUp(KeyCode.Joystick1Button2) || Input.GetKeyUp(KeyCode.C) || Input.GetButtonUp("Option");
+			default: return Input.GetKey(KeyCode.Joystick1Button2) || Input.GetKey(KeyCode.C) || Input.GetButton("Option");
 		}
 	}
 	bool Plus(KeyPhase phase = KeyPhase.Default)
@@ -211,8 +211,8 @@ public class KeyInput : MonoBehaviour
 		switch (phase)
 		{
 			case KeyPhase.Press: return Input.GetKeyDown(KeyCode.Joystick1Button7) || Input.GetKeyDown(KeyCode.V) || Input.GetButtonDown("Plus");
-			case KeyPhase.Release: return Input.GetKeyUp(KeyCode.Joystick1Button7) || Input.GetKeyUp(KeyCode.V) || Input.GetButtonDown("Plus");
-			default: return Input.GetKey(KeyCode.Joystick1Button7) || Input.GetKey(KeyCode.V) || Input.GetButtonDown("Plus");
+			case KeyPhase.Release: return Input.GetKeyUp(KeyCode.Joystick1Button7) || Input.GetKeyUp(KeyCode.V) || Input.GetButtonUp("Plus");
+			default: return Input.GetKey(KeyCode.Joystick1Button7) || Input.GetKey(KeyCode.V) || Input.GetButton("Plus");
 		}
 	}
 	/// <summary>

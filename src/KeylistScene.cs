@@ -104,7 +104,7 @@ public class KeylistScene : SceneBase
             {
                 GameObject.DestroyImmediate(TextSprite);
             }
-            TextSprite = Game.NewText(680, 130, 55, body, 24, new Rect(670, 10, 430, 540), UnityEngine.Color.white, Game.TextAlign.Left);
+            TextSprite = Game.NewText(680, 130, 55, body, 24, new Rect(670, 130, 430, 540), UnityEngine.Color.white, Game.TextAlign.Left);
 
             // Only one key is highlighted; all are reset before the clicked one is lit.
             foreach (Button b in KeylistButtons)

@@ -517,7 +517,7 @@ public class MainScene : SceneBase
         if (speed == Speed.Skip && already &&
             !message.Skip() && !nameMessage.Skip() && waiting < 0 && operating && !skipWaitFlag)
         {
-            skipWaitFlag = false;
+            skipWaitFlag = true;
             StartCoroutine(DoOperate());
         }
 
@@ -631,7 +631,7 @@ public class MainScene : SceneBase
                 // Index is moved forward before it is read, so Index always points at the line
                 // last run. Load and Jump count on this and step back one line before calling
                 // Operate.
-                if (script.Data.Count > Index)
+                if (script.Data.Count > Index + 1)
                 {
                     Index++;
                     savable = false;
@@ -2834,6 +2834,7 @@ public class MainScene : SceneBase
         Operate(SaveData.Slot.ShogiBoard);
         Operate(SaveData.Slot.ShogiTurn);
         Operate(SaveData.Slot.ShogiBlink);
+        Operate(SaveData.Slot.ShogiZoom);
         Operate(SaveData.Slot.kokuhaku);
         Operate(SaveData.Slot.RecBlock);
         for (int i = 0; i < SLOT_SIZE; i++)

@@ -226,8 +226,8 @@ public class SaveData
 	public static void SaveCommon(Action callback = null)
 	{
 		
-		// Input stays locked while the file is written; an exception here would leave it locked,
-		// because there is no finally.
+		// Input stays locked while the file is written; it is unlocked and the file closed even if
+		// the write throws.
 		KeyInput.AllLock = true;
 		Debug.Log("SaveCommon");
 		
@@ -250,13 +250,19 @@ public class SaveData
 		//書式子を作る：Save++++++++++++++++++++++++++++++++++++++++++++++++++++++++
 		BinaryFormatter bf = new BinaryFormatter();
 		//ファイルストリームを開く
-		FileStream file = File.Create (saveFolder + "common.json");
-		// The JSON string is wrapped in a BinaryFormatter string record; ReadSavedString reads
-		// exactly this layout back.
-		bf.Serialize(file, strJsonData);
-		file.Close();
-
-		KeyInput.AllLock = false;
+		FileStream file = null;
+		try
+		{
+			file = File.Create (saveFolder + "common.json");
+			// The JSON string is wrapped in a BinaryFormatter string record; ReadSavedString reads
+			// exactly this layout back.
+			bf.Serialize(file, strJsonData);
+		}
+		finally
+		{
+			if (file != null) file.Close();
+			KeyInput.AllLock = false;
+		}
 		
 		if(callback != null)
 		{
@@ -284,10 +290,15 @@ public class SaveData
 	
 		//ファイルストリームを開く
 		FileStream file = File.Open(saveFolder + "common.json", FileMode.Open);
-		// An empty file returns without calling the callback, unlike the missing-file case.
+		// An empty file keeps the defaults and still calls the callback, as the missing-file case.
 		if(file.Length == 0)
 		{
 			file.Close();
+			if(callback != null)
+			{
+				//コールバック
+				callback();
+			}
 			return;
 		}
 		string jsonString;

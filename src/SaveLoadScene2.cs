@@ -22,7 +22,7 @@ public class SaveLoadScene2 : SceneBase
 	PageIndicator pageIndicator;
 	const int PAGE_MAX = 4;
 
-	List<GameObject> imageSprite = new List<GameObject>();
+	List<Object> imageSprite = new List<Object>();
 
 	public override void SceneStart()
 	{
@@ -103,6 +103,20 @@ public class SaveLoadScene2 : SceneBase
 
 	}
 
+	void OnDestroy()
+	{
+		ClearImageSprite();
+	}
+
+	void ClearImageSprite()
+	{
+		foreach (Object o in imageSprite)
+		{
+			Destroy(o);
+		}
+		imageSprite.Clear();
+	}
+
 	/// <summary>
 	/// last is a slot number. Its button becomes the first cursor target when it is on the current
 	/// page. The old SLOT container is destroyed, so every redraw starts empty.
@@ -113,6 +127,7 @@ public class SaveLoadScene2 : SceneBase
 		{
 			Destroy(Slot);
 		}
+		ClearImageSprite();
 		Slot = Game.NewGameObject();
 		Slot.name = "SLOT";
 
@@ -188,7 +203,7 @@ public class SaveLoadScene2 : SceneBase
 
 		if (SaveLoadMode == Mode.Save)
 		{
-			Game.NewSprite(x, y, SaveLoadMode == Mode.Save ? "scr_save_ico" : "scr_load_ico", 32);
+			Game.NewSprite(x, y, SaveLoadMode == Mode.Save ? "scr_save_ico" : "scr_load_ico", 32).transform.parent = obj.transform;
 		}
 
 		//セーブデータがあるなら
@@ -248,6 +263,10 @@ public class SaveLoadScene2 : SceneBase
 					var sprite = Sprite.Create(baseTexture, new Rect(0, 0, width, height), new Vector2(0, 1));
 					thumbBase.GetComponent<SpriteRenderer>().sprite = sprite;
 					thumbBase.gameObject.transform.parent = obj.transform;
+					// The texture and sprite are not freed with the slot object, so they are kept
+					// to be destroyed at the next redraw.
+					imageSprite.Add(baseTexture);
+					imageSprite.Add(sprite);
 				}
 			} //サムネイルを表示する
 			else

@@ -234,9 +234,9 @@ public class Scroll : MonoBehaviour {
         float w = inRect.width;
         this.yMin = 0 - margin.y;
         this.yMax = Mathf.Max(yMax - yMin - inRect.height, 0) + margin.height;
-        // X scrolls into negative positions, so xMin is positive only through the margin sign; for
-        // content 2000 wide in a 1280 rect, the range is 720 - margin.x.
-        this.xMin = Mathf.Max(xMax - xMin - w, 0) - margin.x;
+        // X scrolls into negative positions, so xMin is the negated overflow; for content 2000 wide
+        // in a 1280 rect, it is -720 - margin.x.
+        this.xMin = -Mathf.Max(xMax - xMin - w, 0) - margin.x;
         this.xMax = 0 + margin.width;
 
         scrollX = 0;
@@ -261,6 +261,7 @@ public class Scroll : MonoBehaviour {
         Destroy(ScrollObject);
         ScrollObject = new GameObject();
         ScrollObject.name = "Scroll";
+        ScrollObject.transform.parent = this.gameObject.transform;
 
         scrollX = 0;
         scrollY = 0;

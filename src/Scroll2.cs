@@ -209,7 +209,7 @@ public class Scroll2 : MonoBehaviour
 		// example, content 2000 high in a 1280 view gives 720. With no renderers, the extent is
 		// negative infinity and clamps to 0.
 		this.yMax = Mathf.Max(num2 - num - inRect.height, 0f) + margin.height;
-		this.xMin = Mathf.Max(num4 - num3 - inRect.width, 0f) - margin.x;
+		this.xMin = -Mathf.Max(num4 - num3 - inRect.width, 0f) - margin.x;
 		this.xMax = 0f + margin.width;
 		this.scrollX = 0f;
 		this.scrollY = 0f;
@@ -226,9 +226,12 @@ public class Scroll2 : MonoBehaviour
 				gameObject.transform.parent = this.ScrollObject.transform.parent;
 			}
 		}
+		Vector3 localScale = this.ScrollObject.transform.localScale;
 		UnityEngine.Object.Destroy(this.ScrollObject);
 		this.ScrollObject = new GameObject();
 		this.ScrollObject.name = "Scroll";
+		this.ScrollObject.transform.parent = base.gameObject.transform;
+		this.ScrollObject.transform.localScale = localScale;
 		this.scrollX = 0f;
 		this.scrollY = 0f;
 	}

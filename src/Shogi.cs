@@ -275,9 +275,7 @@ public class Shogi : MonoBehaviour {
   /// <param name="from">移動元</param>
   /// <param name="to">移動先</param>
   public void MoveAnimation(SpriteBase obj, int[] from, int[] to, System.Action callback) {
-    // The guard only stops when both coordinates are nonzero, and column 0 is a valid board index;
-    // a null obj with a 0 coordinate falls through to obj.gameObject.
-    if (obj == null && from[0] != 0 && to[0] != 0) {
+    if (obj == null) {
       Debug.Log("移動元には駒がありません/" + from[0] + "," + from[1]);
       return;
     }

@@ -214,7 +214,7 @@ public class ShogiIndexScene : SceneBase
 			key.FirstTarget = null;
 
 			//No Dataと表示する
-			Game.NewText(80, 160, 100, "No Data", 40, new Rect(80, 160, 1120, 530), default(Color), Game.TextAlign.Center);
+			text = Game.NewText(80, 160, 100, "No Data", 40, new Rect(80, 160, 1120, 530), default(Color), Game.TextAlign.Center);
 			return;
 		}
 		else

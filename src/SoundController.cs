@@ -361,7 +361,7 @@ public class SoundController : MonoBehaviour
 		// Cached after the first lookup; needs an active object named SoundController.
 		if (sound != null)
 			return true;
-		sound = GameObject.Find("SoundController").GetComponent<SoundController>();
+		sound = GameObject.Find("SoundController")?.GetComponent<SoundController>();
 		return sound != null;
     }
 

@@ -17,7 +17,7 @@ public class SplashScene : SceneBase {
         
         base.SceneStart();
         //適当に黒
-        bg = Game.NewSprite(0, 0, "white", 0);
+        bg = Game.NewSprite(0, 0, "black", 0);
         bg.Scale(new Vector3(80, 45));
         // The callbacks chain the steps: each logo coroutine only starts the next step after its
         // fade-out ends.

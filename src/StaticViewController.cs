@@ -25,12 +25,15 @@ public class StaticViewController : MonoBehaviour
         }
         if (Loading != null)
         {
-            Destroy(Loading);
+            Destroy(Loading.gameObject);
             Loading = null;
         }
         GameObject b = GameObject.Find("FadeSprite");
         if (b != null)
-            Destroy(b);
+            DestroyImmediate(b);
+        GameObject h = GameObject.Find("HideBox");
+        if (h != null)
+            Destroy(h);
         CreateObjects();
     }
 

@@ -226,7 +226,7 @@ public class SummaryScene : SceneBase {
         //リストをクリア
         ChartObjectList.Clear();
         //アラスジのヘッダー
-        Game.NewButton(86,120,"ch_line",39);
+        ChartObjectList.Add(Game.NewButton(86,120,"ch_line",39).gameObject);
 
         for(int i=0;i<ScriptLines[chapter].Count;i++){
             var ara=ScriptLines[chapter][i];

@@ -102,7 +102,11 @@ public class TitleSubScene : SceneBase
 
 		button = Game.NewButton(30, 580, "sh_ti_b07_off");
 		button.SetPressedImage("sh_ti_b07_on");
-		button.OnClicked = () => Game.ChangeScene("LicenseScene", Game.SceneMode.Additive);
+		button.OnClicked = () =>
+		{
+			if (subkey.enabled) ClearSub(true);
+			Game.ChangeScene("LicenseScene", Game.SceneMode.Additive);
+		};
 		buttonList.Add(button);
 
 		button = Game.NewButton(1210, 10, "b02h_off", 10f);

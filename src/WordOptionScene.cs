@@ -201,14 +201,14 @@ public sealed class WordOptionScene : SceneBase
 		}
 
 		if (order == WordScene.SortOrder.S0) {
-			button1.SetImage ("as_b02_on", "as_b02_on");
-			button2.SetImage ("as_b00_gray", "as_b00_gray");
+			button1.SetImage ("as_b00_on", "as_b00_on");
+			button2.SetImage ("as_b02_gray", "as_b02_gray");
 		} else if (order == WordScene.SortOrder.S1) {
-			button1.SetImage ("as_b02_gray", "as_b02_gray");
-			button2.SetImage ("as_b00_on", "as_b00_on");
+			button1.SetImage ("as_b00_gray", "as_b00_gray");
+			button2.SetImage ("as_b02_on", "as_b02_on");
 		} else if (order == WordScene.SortOrder.S2) {
-			button1.SetImage ("as_b02_gray", "as_b02_gray");
-			button2.SetImage ("as_b00_gray", "as_b00_gray");
+			button1.SetImage ("as_b00_gray", "as_b00_gray");
+			button2.SetImage ("as_b02_gray", "as_b02_gray");
 		}
 
 		for (var j = 0; j < 6; j++)

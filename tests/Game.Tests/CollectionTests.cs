@@ -80,6 +80,7 @@ public class CollectionTests
 			Host.Key(KeyCode.C);
 			Host.Wait(0.5f);
 			Host.Click(390, 200);
+			Assert.Contains("image as_b02_on  (390, 200", Host.Look());
 			Host.Click(260, 10);
 			Host.Wait(0.5f);
 			Assert.Contains("text \"No.001\"  (74, 230", Host.Look());

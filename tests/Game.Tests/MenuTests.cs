@@ -122,6 +122,12 @@ public class MenuTests
 			Assert.Contains("text \"放学后的教室里只剩\"", saved);
 			Assert.Contains(SaveData.Common.SlotMeta[0].DateStringMeta, saved);
 
+			// A page redraw frees the thumbnail it replaces.
+			Sprite thumb = GameObject.Find("SLOT").GetComponentsInChildren<SpriteRenderer>().Single(r => r.sprite.name == "").sprite;
+			Host.Click(740, 660);
+			Host.Click(500, 660);
+			Assert.True(thumb == null);
+
 			Host.Click(10, 285);
 			Host.Wait(0.3f);
 			Assert.Contains("要覆盖存档吗？", Host.Look());

@@ -27,6 +27,16 @@ public class StartTests
 			Assert.True(Host.Quit);
 			Assert.Equal("SplashScene", SceneManager.GetActiveScene().name);
 		});
+		Sandbox.Run(() =>
+		{
+			// An empty common.json, as an interrupted write leaves it, starts like a first run.
+			string data = Sandbox.Data("boot-empty");
+			Directory.CreateDirectory(Path.Combine(data, "save"));
+			File.WriteAllBytes(Path.Combine(data, "save", "common.json"), new byte[0]);
+			Sandbox.Start("DownloadScene", data);
+			Host.Wait(1);
+			Assert.Contains("image logo_large", Host.Look());
+		});
 	}
 
 	[Fact]

@@ -512,8 +512,8 @@ public class MainScene : SceneBase
 
     void Update()
     {
-        // Skip moves on one step per frame once the text has finished drawing. skipWaitFlag is
-        // there to stop a second DoOperate from starting while one is still pending.
+        // Skip moves on one step at a time once the text has finished drawing. skipWaitFlag stops a
+        // second DoOperate from starting while one is still pending.
         if (speed == Speed.Skip && already &&
             !message.Skip() && !nameMessage.Skip() && waiting < 0 && operating && !skipWaitFlag)
         {

@@ -264,7 +264,7 @@ public class SaveLoadScene2 : SceneBase
 					thumbBase.GetComponent<SpriteRenderer>().sprite = sprite;
 					thumbBase.gameObject.transform.parent = obj.transform;
 					// The texture and sprite are not freed with the slot object, so they are kept
-					// to be destroyed at the next redraw.
+					// to be destroyed at the next redraw or when the screen closes.
 					imageSprite.Add(baseTexture);
 					imageSprite.Add(sprite);
 				}
